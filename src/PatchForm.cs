@@ -182,7 +182,7 @@ internal class PatchForm : Form
 		// At most two clients may run at once.
 		if (Patcher.ClientCount() >= 2)
 		{
-			MessageBox.Show("더이상 클라이언트를 실행 하실수 없습니다. (최대 " + 2 + "개)", "리니지 자동 갱신", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
+			MessageBox.Show("더이상 클라이언트를 실행 하실수 없습니다. (최대 2개)", "리니지 자동 갱신", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
 			return;
 		}
 		try
