@@ -101,7 +101,7 @@ internal class PatchForm : Form
 		if (InvokeRequired) { BeginInvoke((MethodInvoker)(() => Progress(value))); return; }
 		// The value is clamped because ProgressBar.Value throws outside Minimum..Maximum (0..100
 		// by default).
-		bar.Value = Math.Max(0, Math.Min(100, value));
+		bar.Value = Math.Max(bar.Minimum, Math.Min(bar.Maximum, value));
 	}
 
 	// 단추 글자 ("취소" <-> "접속")
